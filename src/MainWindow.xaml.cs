@@ -58,13 +58,8 @@ namespace VertonUpdater
                                             ThemeManager.GetAppTheme("BaseLight")); 
             }
             string path = File.ReadAllText(@"path.txt");
-            string[] allfiles = Directory.GetFiles(@path);
-            foreach (var file in allfiles)
-            {
-                File.Delete(file);
-
-                Console.WriteLine("Deleted: " + file);
-            }
+            // The new build comes into a folder of its own first; the install is emptied only once all of it is here.
+            string newpath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName + "\\";
 
             var url = "http://downloads.example/builds/latest/";
             var req = (HttpWebRequest)WebRequest.Create(url);
@@ -88,7 +83,7 @@ namespace VertonUpdater
                                 using (var Client = new WebClient())
                                 {
                                     Client.DownloadFile("http://downloads.example/builds/latest/" + match.Groups["name"],
-                                                path + match.Groups["name"]);
+                                                newpath + match.Groups["name"]);
                                     Console.WriteLine("Downloaded: " + match.Groups["name"]);
                                 }
                             }
@@ -96,6 +91,18 @@ namespace VertonUpdater
                     }
                 }
             }
+            string[] allfiles = Directory.GetFiles(@path);
+            foreach (var file in allfiles)
+            {
+                File.Delete(file);
+
+                Console.WriteLine("Deleted: " + file);
+            }
+            foreach (var file in Directory.GetFiles(newpath))
+            {
+                File.Move(file, path + Path.GetFileName(file));
+            }
+            Directory.Delete(newpath);
 
             string[] libfiles = Directory.GetFiles(@path + "lib\\");
             url = "http://downloads.example/builds/latest/lib/";
