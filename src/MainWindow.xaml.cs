@@ -42,7 +42,7 @@ namespace VertonUpdater
         public MainWindow()
         {
             InitializeComponent();
-            String theme = File.ReadLines("theme.txt").Skip(0).Take(1).First();
+            String theme = File.ReadLines("theme.txt").First();
             if (theme == "0")
             {
                 var theme1 = ThemeManager.DetectAppStyle(Application.Current);
