@@ -45,14 +45,12 @@ namespace VertonUpdater
             String theme = File.ReadLines("theme.txt").First();
             if (theme == "0")
             {
-                var theme1 = ThemeManager.DetectAppStyle(Application.Current);
                 ThemeManager.ChangeAppStyle(Application.Current,
                                             ThemeManager.GetAccent("Blue"),
                                             ThemeManager.GetAppTheme("BaseDark")); 
             }
             if (theme == "1")
             {
-                var theme1 = ThemeManager.DetectAppStyle(Application.Current);
                 ThemeManager.ChangeAppStyle(Application.Current,
                                             ThemeManager.GetAccent("Blue"),
                                             ThemeManager.GetAppTheme("BaseLight")); 
