@@ -89,7 +89,7 @@ namespace VertonUpdater
                     }
                 }
             }
-            string[] allfiles = Directory.GetFiles(@path);
+            string[] allfiles = Directory.GetFiles(path);
             foreach (var file in allfiles)
             {
                 File.Delete(file);
@@ -102,7 +102,7 @@ namespace VertonUpdater
             }
             Directory.Delete(newpath);
 
-            string[] libfiles = Directory.GetFiles(@path + "lib\\");
+            string[] libfiles = Directory.GetFiles(path + "lib\\");
             url = "http://downloads.example/builds/latest/lib/";
             req = (HttpWebRequest)WebRequest.Create(url);
             using (var resp = (HttpWebResponse)req.GetResponse())
@@ -147,7 +147,7 @@ namespace VertonUpdater
                     }
                 }
             }
-            System.Diagnostics.Process.Start(@path + "Verton.exe");
+            System.Diagnostics.Process.Start(path + "Verton.exe");
 
 
             Console.WriteLine("Done");
