@@ -80,7 +80,7 @@ namespace VertonUpdater
                             {
                                 using (var Client = new WebClient())
                                 {
-                                    Client.DownloadFile("http://downloads.example/builds/latest/" + match.Groups["name"],
+                                    Client.DownloadFile(url + match.Groups["name"],
                                                 newpath + match.Groups["name"]);
                                     Console.WriteLine("Downloaded: " + match.Groups["name"]);
                                 }
@@ -136,8 +136,7 @@ namespace VertonUpdater
                                 {
                                     using (var Client = new WebClient())
                                     {
-                                        Client.DownloadFile("http://downloads.example/builds/latest/lib/" +
-                                                        match.Groups["name"],
+                                        Client.DownloadFile(url + match.Groups["name"],
                                                         path + "lib\\" + match.Groups["name"]);
                                         Console.WriteLine("Downloaded: lib/" + match.Groups["name"]);
                                     }
