@@ -124,10 +124,10 @@ namespace VertonUpdater
                             {
                                 foreach (var libfile in libfiles)
                                 {
-                                    string finallib = libfile.Substring(libfile.IndexOf("lib"));
-                                    string finlib = finallib.Substring(4, finallib.Length - 4);
+                                    string libpath = libfile.Substring(libfile.IndexOf("lib"));
+                                    string libname = libpath.Substring(4, libpath.Length - 4);
 
-                                    if (match.Groups["name"].ToString() == finlib)
+                                    if (match.Groups["name"].ToString() == libname)
                                     {
                                         DoDownload = false;
                                     }
